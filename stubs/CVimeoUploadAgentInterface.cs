@@ -212,7 +212,7 @@ namespace VimeoWrapper
 
         public int DeleteVideo(string strToken, string strId)
         {
-            int nRet = FindVideo(strToken, strId, out VimeoVideo video);
+            int nRet = FindVideo(strToken, strId, out _);
             if (nRet == 0)
                 lock (VimeoService.Videos) VimeoService.Videos.Remove(strId);
             return nRet;
