@@ -119,13 +119,9 @@ namespace VimeoWrapper
                     strOut = strOut + strArray[i];
                     strOut = strOut + String.Format("{{{0}}}", i);
                 }
-                // The placeholder appended after the last piece is removed unless the two
-                // characters ending one before the end of the trimmed input are %s. In the example
-                // they are "rl", so the result is "Hello {0} world".
-                if (strTrimmed.Length > 3 && strOut.Length > 4 && strTrimmed.Substring(strTrimmed.Length - 3, 2) != "%s")
-                {
-                    strOut = strOut.Remove(strOut.Length - 3, 3);
-                }
+                // Splitting gives one piece more than there are %s, so the placeholder appended
+                // after the last piece is always removed and the result is "Hello {0} world".
+                strOut = strOut.Remove(strOut.Length - 3, 3);
             }
             else
             {

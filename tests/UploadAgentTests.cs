@@ -135,4 +135,16 @@ public class UploadAgentTests
         Is(eVUEC_INTERNET_EXCEPTION, agent.CheckVimeoServer(enumVimeoCheckNetworkMethod.WinSock));
         Environment.SetEnvironmentVariable("VIMEO_SERVICE_ADDRESS", null);
     }
+
+    [Fact]
+    public void CToCSharpFormatStringLeavesOnePlaceholderPerPercentS()
+    {
+        using UploadAgent agent = new UploadAgent();
+        foreach ((string c, string net) in new[] { ("Uploaded %s.", "Uploaded {0}."), ("%s", "{0}"), ("ab", "ab"),
+            ("Hello %s world", "Hello {0} world"), ("http://host/%s", "http://host/{0}") })
+        {
+            agent.CToCSharpFormatString(c, out string result);
+            Assert.Equal(net, result);
+        }
+    }
 }
