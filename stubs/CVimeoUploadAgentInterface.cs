@@ -167,7 +167,7 @@ namespace VimeoWrapper
             try
             {
                 m_nTerminate = 0;
-                if (GetUser(strToken, out video.Owner) != 0)
+                if ((video.Owner = VimeoService.UserOf(strToken)) == null)
                     return FailUpload(strPath, eVUEC_UPLOADVIDEO_USERNOTLOGIN, "Not signed in");
                 if (!File.Exists(strPath))
                     return FailUpload(strPath, eVUEC_UPLOADFILE_PATHNOTEXIST, "No such file: " + strPath);
