@@ -47,19 +47,15 @@ namespace VimeoWrapper
         /// </summary>
         unsafe private int VimeoUploadAgentCallBackFun(CVimeoAgentCallBackMessage* pVACBMsg, void* vpCBInst)
         {
-            VimeoAgentCallbackMessage local0 = new VimeoAgentCallbackMessage();
-            local0.VimeoUploadErrorCode = *((System.Int32*)((System.Byte*)(pVACBMsg)+32U));
-            IntPtr ip0 = (IntPtr)((void*)NativeString.ToAnsiPointer(((ATL.CStringA*)((System.Byte*)(pVACBMsg)+24U))));
-            local0.VimeoUploadErrorMessage = System.Runtime.InteropServices.Marshal.PtrToStringAnsi(ip0);
-            IntPtr ip1 = (IntPtr)((void*)NativeString.ToUnicodePointer(((ATL.CStringW*)((System.Byte*)(pVACBMsg)+16U))));
-            local0.VimeoUploadFilePath = System.Runtime.InteropServices.Marshal.PtrToStringUni(ip1);
-            local0.VimeoUploadingRatio = *((System.Double*)((System.Byte*)(pVACBMsg)+8U));
-            local0.VimeoUploadState = (VimeoWrapper.enumVABCM_STATE)(*((System.Int32*)(pVACBMsg)));
-            IntPtr ip2 = (IntPtr)((void*)NativeString.ToAnsiPointer(((ATL.CStringA*)((System.Byte*)(pVACBMsg)+20U))));
-            local0.VimeoUploadVideoURL = System.Runtime.InteropServices.Marshal.PtrToStringAnsi(ip2);
-            IntPtr ip3 = (IntPtr)((void*)NativeString.ToAnsiPointer(((ATL.CStringA*)((System.Byte*)(pVACBMsg)+28U))));
-            local0.VimeoUploadVideoID = System.Runtime.InteropServices.Marshal.PtrToStringAnsi(ip3);
-            raise_VimeoAgentCallback(local0);
+            VimeoAgentCallbackMessage message = new VimeoAgentCallbackMessage();
+            message.VimeoUploadErrorCode = *(int*)((byte*)pVACBMsg + 32);
+            message.VimeoUploadErrorMessage = Marshal.PtrToStringAnsi((IntPtr)NativeString.ToAnsiPointer((ATL.CStringA*)((byte*)pVACBMsg + 24)));
+            message.VimeoUploadFilePath = Marshal.PtrToStringUni((IntPtr)NativeString.ToUnicodePointer((ATL.CStringW*)((byte*)pVACBMsg + 16)));
+            message.VimeoUploadingRatio = *(double*)((byte*)pVACBMsg + 8);
+            message.VimeoUploadState = (enumVABCM_STATE)(*(int*)pVACBMsg);
+            message.VimeoUploadVideoURL = Marshal.PtrToStringAnsi((IntPtr)NativeString.ToAnsiPointer((ATL.CStringA*)((byte*)pVACBMsg + 20)));
+            message.VimeoUploadVideoID = Marshal.PtrToStringAnsi((IntPtr)NativeString.ToAnsiPointer((ATL.CStringA*)((byte*)pVACBMsg + 28)));
+            raise_VimeoAgentCallback(message);
             return 0;
         }
 
