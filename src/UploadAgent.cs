@@ -3,7 +3,7 @@
  * path in fields. It exposes the stored service links through read-only properties and turns
  * native progress messages into a managed event. The native callback copies each message's state,
  * ratio, file path, URL, video ID and error details into a VimeoAgentCallbackMessage. It then
- * raises VimeoAgentCallback through the delegate held in cs. A helper rewrites C-style %s format
+ * raises VimeoAgentCallback through its backing delegate. A helper rewrites C-style %s format
  * strings into numbered .NET placeholders.
  */
 using System;
@@ -37,7 +37,7 @@ namespace VimeoWrapper
         /// <summary>
         /// Backing multicast delegate for the event; it is null when no handler is attached.
         /// </summary>
-        private VimeoAgentCallback cs;
+        private VimeoAgentCallback m_VimeoAgentCallback;
 
         /// <summary>
         /// Reads each field from a fixed byte offset in the native message and converts the ATL
@@ -62,26 +62,26 @@ namespace VimeoWrapper
         public virtual event VimeoAgentCallback VimeoAgentCallback
         {
             // Synchronized on an instance accessor locks on this object, so concurrent add and
-            // remove calls cannot lose updates to cs.
+            // remove calls cannot lose updates to the delegate.
             [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
             add
             {
-                cs = (VimeoAgentCallback)System.Delegate.Combine(cs, value); 
+                m_VimeoAgentCallback = (VimeoAgentCallback)Delegate.Combine(m_VimeoAgentCallback, value);
             }
             [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
             remove
             {
-                cs = (VimeoAgentCallback)System.Delegate.Remove(cs, value);
+                m_VimeoAgentCallback = (VimeoAgentCallback)Delegate.Remove(m_VimeoAgentCallback, value);
             }
         }
         [System.Runtime.CompilerServices.SpecialName]
-        protected virtual int raise_VimeoAgentCallback(VimeoAgentCallbackMessage value0)
+        protected virtual int raise_VimeoAgentCallback(VimeoAgentCallbackMessage message)
         {
-            // Copying cs first keeps a concurrent remove from nulling it between the check and the
+            // A copy keeps a concurrent remove from nulling the delegate between the check and the
             // call. With several handlers, the last handler's return value is returned; with none,
             // 0 is returned.
-            VimeoAgentCallback tmp = cs;
-            return ((tmp != null)?tmp(value0):default(int));
+            VimeoAgentCallback handlers = m_VimeoAgentCallback;
+            return (handlers != null) ? handlers(message) : 0;
         }
 
         /// <summary>
