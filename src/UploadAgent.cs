@@ -103,10 +103,8 @@ namespace VimeoWrapper
         public virtual int CToCSharpFormatString(string strIn, out string strOut)
         {
             string[] strArray;
-            string[] _str0_ = new string[1];
-            _str0_[0] = "%s";
             string strTrimmed = strIn.Trim();
-            strArray = strTrimmed.Split(_str0_, StringSplitOptions.None);
+            strArray = strTrimmed.Split("%s", StringSplitOptions.None);
             if (strArray.Length > 0)
             {
                 strOut = String.Empty;
