@@ -11,17 +11,17 @@ namespace VimeoWrapper
     {
         public UploadAgent()
         {
-            VimeoAgentCallbackFromModule local0 = new VimeoAgentCallbackFromModule(VimeoUploadAgentCallBackFun);
-            m_gchUploadAgent = GCHandle.Alloc(local0);
-            m_ppIUploadAgent = CVimeoUploadAgentInterface.Create(Marshal.GetFunctionPointerForDelegate(local0));
-            string local1 = VimeoService.Url;
-            _strLoginLink = local1 + "/log_in";
-            _strForgetPasswordUrl = local1 + "/forgot_password";
-            _strJoinVimeoUrl = local1 + "/join";
-            _strLogoutUrl = local1 + "/log_out";
-            _strUploadFailUrl = local1 + "/upload/failed";
-            _strMyVideosUrlTemplate = local1 + "/%s/videos";
-            _strWatchUrlTemplate = local1 + "/%s";
+            VimeoAgentCallbackFromModule callback = new VimeoAgentCallbackFromModule(VimeoUploadAgentCallBackFun);
+            m_gchUploadAgent = GCHandle.Alloc(callback);
+            m_ppIUploadAgent = CVimeoUploadAgentInterface.Create(Marshal.GetFunctionPointerForDelegate(callback));
+            string strUrl = VimeoService.Url;
+            _strLoginLink = strUrl + "/log_in";
+            _strForgetPasswordUrl = strUrl + "/forgot_password";
+            _strJoinVimeoUrl = strUrl + "/join";
+            _strLogoutUrl = strUrl + "/log_out";
+            _strUploadFailUrl = strUrl + "/upload/failed";
+            _strMyVideosUrlTemplate = strUrl + "/%s/videos";
+            _strWatchUrlTemplate = strUrl + "/%s";
         }
 
         ~UploadAgent()
@@ -31,10 +31,10 @@ namespace VimeoWrapper
 
         protected virtual void Dispose(bool disposing)
         {
-            if (m_ppIUploadAgent != (CVimeoUploadAgentInterface*)0)
+            if (m_ppIUploadAgent != null)
             {
                 CVimeoUploadAgentInterface.Release(m_ppIUploadAgent);
-                m_ppIUploadAgent = (CVimeoUploadAgentInterface*)0;
+                m_ppIUploadAgent = null;
                 m_gchUploadAgent.Free();
             }
         }
@@ -69,13 +69,13 @@ namespace VimeoWrapper
             return m_ppIUploadAgent->QueryUser(_strAuthToken, queryItem, out queryInfo);
         }
 
-        private VimeoVideo SetMetadata(VimeoVideo local0)
+        private VimeoVideo SetMetadata(VimeoVideo video)
         {
-            local0.Title = _strUploadVideoTitle;
-            local0.Caption = _strUploadVideoCaption;
-            local0.Tags = _strUploadVideoTags;
-            local0.Privacy = _Privacy;
-            return local0;
+            video.Title = _strUploadVideoTitle;
+            video.Caption = _strUploadVideoCaption;
+            video.Tags = _strUploadVideoTags;
+            video.Privacy = _Privacy;
+            return video;
         }
 
         public virtual int UploadVideo()
@@ -90,22 +90,22 @@ namespace VimeoWrapper
 
         public virtual int GetUploadVideoInfo(string UploadVideoID, out string UploadVideoInfo)
         {
-            VimeoVideo local0;
+            VimeoVideo video;
             UploadVideoInfo = null;
-            int local1 = m_ppIUploadAgent->FindVideo(_strAuthToken, UploadVideoID, out local0);
-            if (local1 == 0)
+            int nRet = m_ppIUploadAgent->FindVideo(_strAuthToken, UploadVideoID, out video);
+            if (nRet == 0)
                 UploadVideoInfo = String.Format("id: {0}; title: {1}; caption: {2}; tags: {3}; privacy: {4}; size: {5}; url: {6}", UploadVideoID,
-                    local0.Title, local0.Caption, local0.Tags, local0.Privacy, local0.Size, _strWatchUrlTemplate.Replace("%s", UploadVideoID));
-            return local1;
+                    video.Title, video.Caption, video.Tags, video.Privacy, video.Size, _strWatchUrlTemplate.Replace("%s", UploadVideoID));
+            return nRet;
         }
 
         public virtual int SaveChangeToUploadVideo(string UploadVideoID)
         {
-            VimeoVideo local0;
-            int local1 = m_ppIUploadAgent->FindVideo(_strAuthToken, UploadVideoID, out local0);
-            if (local1 == 0)
-                SetMetadata(local0);
-            return local1;
+            VimeoVideo video;
+            int nRet = m_ppIUploadAgent->FindVideo(_strAuthToken, UploadVideoID, out video);
+            if (nRet == 0)
+                SetMetadata(video);
+            return nRet;
         }
 
         public virtual int DeleteUploadVideo(string UploadVideoID)
